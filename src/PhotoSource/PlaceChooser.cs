@@ -1,0 +1,56 @@
+using System;
+using System.Windows.Forms;
+using FlickrNet;
+
+namespace Renverio.FlickrWall.PhotoSource
+{
+    /// <summary>
+    /// Dialog to select a place to use for the place search
+    /// </summary>
+    public partial class PlaceChooser : Form
+    {
+        /// <summary>
+        /// Construct the dialog
+        /// </summary>
+        public PlaceChooser()
+        {
+            InitializeComponent();
+        }
+        /// <summary>
+        /// Set a list of places to choose from
+        /// </summary>
+        public PlaceCollection Places
+        {
+            set
+            {
+                // The list binds directly to the collection, so SelectedItem is one of its Place
+                // objects. A non-empty list opens with its first place selected.
+                groupsListBox.DataSource = value;
+                groupsListBox.SelectedIndex = 0;
+                groupsListBox.DisplayMember = "PlaceUrl";
+            }
+        }
+        /// <summary>
+        /// Get the place the user selected
+        /// </summary>
+        public Place SelectedPlace
+        {
+            get
+            {
+                return groupsListBox.SelectedItem as Place;
+            }
+        }
+        /// <summary>
+        /// Both OK and double-click only close the form; the caller reads SelectedPlace after
+        /// ShowDialog returns.
+        /// </summary>
+        private void okButton_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+        private void groupsListBox_DoubleClick(object sender, EventArgs e)
+        {
+            Close();
+        }
+    }
+}

@@ -1,0 +1,65 @@
+namespace Renverio.FlickrWall
+{
+    using System;
+    using System.Windows.Forms;
+
+    /// <summary>
+    /// A form that starts hidden and lives in the tray; user closes hide it instead of exiting.
+    /// </summary>
+    public class TrayForm : Form
+    {
+        protected NotifyIcon trayIcon = new NotifyIcon();
+
+        public TrayForm()
+        {
+            this.FormClosing += this.TrayForm_FormClosing;
+            this.Load += this.TrayWindow_Load;
+        }
+
+        public void RestoreFromTray()
+        {
+            this.ShowInTaskbar = true;
+            this.Visible = true;
+        }
+
+        private void TrayWindow_Load(object sender, EventArgs e)
+        {
+            this.trayIcon.Icon = this.Icon;
+            this.trayIcon.Visible = true;
+        }
+
+        protected override void OnCreateControl()
+        {
+            // Static flag, so only the first form created in the process starts hidden.
+            if (firstCreate & !this.DesignMode)
+            {
+                this.ShowInTaskbar = false;
+                this.Visible = false;
+                firstCreate = false;
+            }
+
+            base.OnCreateControl();
+
+            // Hidden on every creation, not only the first.
+            if (!this.DesignMode)
+                this.Hide();
+        }
+
+        private void TrayForm_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            this.ShowInTaskbar = false;
+            // Only a close by the user is cancelled; shutdown and other reasons remove the tray
+            // icon so it does not linger, and let the close go ahead.
+            if (e.CloseReason != CloseReason.UserClosing)
+            {
+                this.trayIcon.Visible = false;
+                return;
+            }
+
+            this.Visible = false;
+            e.Cancel = true;
+        }
+
+        private static bool firstCreate = true;
+    }
+}
