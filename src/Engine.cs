@@ -138,7 +138,7 @@ namespace Renverio.FlickrWall
             photoSources.Add(new Favorites(flickr));
             photoSources.Add(new PhotoStream(flickr));
             photoSources.Add(new Group(flickr));
-            photoSources.Add(new Place(flickr));
+            photoSources.Add(new PhotoSource.Place(flickr));
             photoSources.Add(new OnePhoto(flickr));
             timer.Elapsed += new ElapsedEventHandler(timer_Elapsed);
             worker.DoWork += new DoWorkEventHandler(worker_DoWork);

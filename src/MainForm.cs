@@ -444,12 +444,12 @@ namespace Renverio.FlickrWall {
 
 			// After the first run the form starts hidden in the tray; Load alone does not keep it
 			// hidden, so Shown repeats the Hide.
-			if (!Settings.Default.FirstRun)
+			if (!Properties.Settings.Default.FirstRun)
 				Hide();
 		}
 
 		private void MainForm_Shown(object sender, EventArgs e) {
-			if (!Settings.Default.FirstRun)
+			if (!Properties.Settings.Default.FirstRun)
 				Hide();
 		}
 	
@@ -468,8 +468,8 @@ namespace Renverio.FlickrWall {
 		/// FirstRun is cleared on any close, so later launches start hidden.
 		/// </summary>
 		private void MainForm_FormClosed(object sender, FormClosedEventArgs e) {
-			Settings.Default.FirstRun = false;
-			Settings.Default.Save();
+			Properties.Settings.Default.FirstRun = false;
+			Properties.Settings.Default.Save();
 			engine.Save();
 			engine.Dispose();
 		}

@@ -33,11 +33,11 @@ namespace Renverio.FlickrWall.PhotoSource
         /// <summary>
         /// Get the place the user selected
         /// </summary>
-        public Place SelectedPlace
+        public FlickrNet.Place SelectedPlace
         {
             get
             {
-                return groupsListBox.SelectedItem as Place;
+                return groupsListBox.SelectedItem as FlickrNet.Place;
             }
         }
         /// <summary>
