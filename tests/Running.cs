@@ -77,10 +77,14 @@ namespace FlickrWall.Tests
             return (T)Form.Invoke(read);
         }
 
-        /// <summary>Calls one of MainForm's event handlers on the UI thread.</summary>
+        /// <summary>Calls one of MainForm's event handlers, on the UI thread while it runs.</summary>
         public void Handle(string handler, EventArgs e = null)
         {
-            Run(() => typeof(MainForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { Form, e ?? EventArgs.Empty }));
+            Action handle = () => typeof(MainForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { Form, e ?? EventArgs.Empty });
+            if (Ended || !Form.InvokeRequired)
+                handle();
+            else
+                Run(handle);
         }
 
         public void Until(Func<bool> done, int seconds = 30)
@@ -92,28 +96,38 @@ namespace FlickrWall.Tests
             }
         }
 
-        /// <summary>
-        /// Tray menu "Options...": a button clicks only while its window shows. Under Mono the
-        /// first show after a first run raises Shown, which hides the window again; a user then
-        /// chooses "Options..." once more.
-        /// </summary>
-        public void ShowOptions()
-        {
-            for (int i = 0; i < 2 && !Get(() => Form.Visible); i++)
-                Run(() => Field<MenuItem>("optionsMenuItem").PerformClick());
-        }
-
-        /// <summary>Types the parameter, presses Update now and waits for the download to end.</summary>
+        /// <summary>Picks the source, types the parameter and presses Update now.</summary>
         public void Update(string source, string param)
         {
-            ShowOptions();
+            Choose(source, param);
+            Handle("updateButton_Click");
+            Until(() => Control<Button>("updateButton").Enabled);
+        }
+
+        public void Choose(string source, string param)
+        {
             Run(() =>
             {
                 Control<ComboBox>("sourceComboBox").SelectedItem = source;
                 Control<TextBox>("paramsTextBox").Text = param;
             });
-            Run(() => Control<Button>("updateButton").PerformClick());
-            Until(() => Control<Button>("updateButton").Enabled);
+        }
+
+        /// <summary>
+        /// Signs in as MainForm.SignIn does: Engine.SignIn gets a request token and opens the
+        /// authorization page, which Mono cannot open; the code then goes to the engine.
+        /// </summary>
+        public bool SignIn(string code)
+        {
+            try
+            {
+                Engine.SignIn();
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+            }
+            Engine.VerificationCode = code;
+            return Engine.SignedIn;
         }
 
         public string TrayText

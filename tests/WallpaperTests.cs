@@ -24,12 +24,10 @@ namespace FlickrWall.Tests
             File.Delete(WallpaperFile);
             using (var program = new Running())
             {
-                program.ShowOptions();
+                program.Choose("Tag top 100", "lake");
                 program.Run(() =>
                 {
-                    program.Control<ComboBox>("sourceComboBox").SelectedItem = "Tag top 100";
-                    program.Control<TextBox>("paramsTextBox").Text = "lake";
-                    program.Control<Button>("updateButton").PerformClick();
+                    program.Handle("updateButton_Click");
                     // Busy while the download runs.
                     Assert.Equal(Colour(program.Field<Icon>("busyIcon")), Colour(program.Field<NotifyIcon>("trayIcon").Icon));
                     Assert.False(program.Control<Button>("updateButton").Enabled);
