@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -12,28 +13,47 @@ using Xunit;
 namespace FlickrWall.Tests
 {
     /// <summary>
-    /// Runs the program as MainForm.Main does, on a UI thread of its own, and answers its dialogs
-    /// as a user would: a message box is read and closed, another dialog is handed to Answer.
+    /// Runs the program through MainForm.Main and answers its dialogs as a user would: a message
+    /// box is read and closed, another dialog is handed to Answer. Every run takes the same UI
+    /// thread, since Mono's WindowsFormsSynchronizationContext posts to the first one.
     /// </summary>
     internal sealed class Running : IDisposable
     {
+        private static readonly BlockingCollection<Action> Programs = new BlockingCollection<Action>();
+        private static readonly Thread UiThread = StartUiThread();
+
         public const string SettingsFile = "Renverio.FlickrWall.Engine.settings";
         public readonly MainForm Form;
         public readonly List<string> Messages = new List<string>();
         public Action<Form> Answer = form => form.Close();
-        private readonly Thread thread;
+        private static Running current;
+        private Exception failure;
+        private readonly ManualResetEvent ended = new ManualResetEvent(false);
         private readonly HashSet<Form> answered = new HashSet<Form>();
 
         public Running(bool keepSettings = false)
         {
             if (!keepSettings)
                 UserSettings.DeleteFile(SettingsFile);
-            thread = new Thread(() => typeof(MainForm).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+            current = this;
+            Programs.Add(() =>
+            {
+                try
+                {
+                    typeof(MainForm).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                }
+                catch (TargetInvocationException e)
+                {
+                    failure = e.InnerException;
+                }
+                finally
+                {
+                    ended.Set();
+                }
+            });
             for (int i = 0; Form == null; i++)
             {
-                Assert.True(i < 300, "the program did not start");
+                Assert.True(i < 300 && failure == null, "the program did not start: " + failure);
                 Thread.Sleep(100);
                 lock (Messages)
                     Form = Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.IsHandleCreated && !f.IsDisposed);
@@ -42,9 +62,31 @@ namespace FlickrWall.Tests
             Run(() =>
             {
                 var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (s, e) => AnswerDialogs();
+                timer.Tick += (s, e) =>
+                {
+                    if (Ended)
+                        timer.Stop();
+                    else
+                        AnswerDialogs();
+                };
                 timer.Start();
             });
+        }
+
+        private static Thread StartUiThread()
+        {
+            var thread = new Thread(() =>
+            {
+                // An exception that reaches the message loop is recorded, and the program goes on
+                // as after "Continue" in the dialog that would show it.
+                Application.ThreadException += (s, e) => current.Record("Exception: " + e.Exception.Message);
+                foreach (Action program in Programs.GetConsumingEnumerable())
+                    program();
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return thread;
         }
 
         internal Engine Engine
@@ -54,7 +96,7 @@ namespace FlickrWall.Tests
 
         public bool Ended
         {
-            get { return !thread.IsAlive; }
+            get { return ended.WaitOne(0); }
         }
 
         public T Field<T>(string name)
@@ -154,17 +196,28 @@ namespace FlickrWall.Tests
                     Answer(f);
                     continue;
                 }
-                lock (Messages)
-                    Messages.Add(f.Text + ": " + text.GetValue(f));
+                Record(f.Text + ": " + text.GetValue(f));
                 f.BeginInvoke((Action)f.Close);
             }
+        }
+
+        /// <summary>Exits as the tray menu does; a refused exit is retried with a valid source.</summary>
+        private void Record(string message)
+        {
+            lock (Messages)
+                Messages.Add(message);
         }
 
         public void Dispose()
         {
             if (!Ended)
                 Form.BeginInvoke((Action)Application.Exit);
-            Assert.True(thread.Join(TimeSpan.FromSeconds(30)), "the program did not end");
+            if (!ended.WaitOne(TimeSpan.FromSeconds(3)))
+            {
+                Choose("Explore top 100", string.Empty);
+                Form.BeginInvoke((Action)Application.Exit);
+            }
+            Assert.True(ended.WaitOne(TimeSpan.FromSeconds(30)), "the program did not end");
         }
     }
 }
