@@ -28,8 +28,8 @@ namespace FlickrWall.Tests
         {
             using (var program = new Running())
             {
-                // Under Mono the form's control is first created when it is first shown, and
-                // TrayForm hides it then: a user chooses "Options..." once more.
+                // Under Mono, RestoreFromTray's ShowInTaskbar change recreates the window, which
+                // TrayForm hides: a user chooses "Options..." once more.
                 for (int i = 0; i < 2 && !program.Get(() => program.Form.Visible); i++)
                     program.Run(() => program.Field<MenuItem>("optionsMenuItem").PerformClick());
                 Assert.True(program.Get(() => program.Form.Visible));
