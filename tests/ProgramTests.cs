@@ -50,7 +50,7 @@ namespace FlickrWall.Tests
                     program.Run(() => program.Control<ComboBox>("intervalComboBox").SelectedIndex = i);
                     DateTime next = program.Engine.NextUpdate;
                     string panel = program.Get(() => program.Field<StatusBarPanel>("updatePanel").Text);
-                    System.Timers.Timer timer = (System.Timers.Timer)typeof(Engine).GetField("timer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(program.Engine);
+                    System.Timers.Timer timer = (System.Timers.Timer)Running.EngineField("timer").GetValue(program.Engine);
                     if (periods[i] == 0)
                     {
                         Assert.Equal(DateTime.MaxValue, next);
@@ -118,7 +118,7 @@ namespace FlickrWall.Tests
             {
                 program.Choose("Tag top 100", "lake");
                 program.Run(() => program.Control<ComboBox>("intervalComboBox").SelectedIndex = 1);
-                typeof(Engine).GetField("nextUpdate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(program.Engine, DateTime.Now.AddMinutes(-1));
+                Running.EngineField("nextUpdate").SetValue(program.Engine, DateTime.Now.AddMinutes(-1));
                 program.Dispose();
                 // Mono's Application.Exit raises no FormClosed, which Windows raises: raised here.
                 program.Handle("MainForm_FormClosed", new FormClosedEventArgs(CloseReason.ApplicationExitCall));

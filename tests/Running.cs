@@ -20,7 +20,6 @@ namespace FlickrWall.Tests
     internal sealed class Running : IDisposable
     {
         private static readonly BlockingCollection<Action> Programs = new BlockingCollection<Action>();
-        private static readonly Thread UiThread = StartUiThread();
 
         public const string SettingsFile = "Renverio.FlickrWall.Engine.settings";
         public readonly MainForm Form;
@@ -55,8 +54,7 @@ namespace FlickrWall.Tests
             {
                 Assert.True(i < 300 && failure == null, "the program did not start: " + failure);
                 Thread.Sleep(100);
-                lock (Messages)
-                    Form = Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.IsHandleCreated && !f.IsDisposed);
+                Form = Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.IsHandleCreated && !f.IsDisposed);
             }
             Until(() => Control<ComboBox>("sourceComboBox").Items.Count > 0);
             Run(() =>
@@ -73,7 +71,7 @@ namespace FlickrWall.Tests
             });
         }
 
-        private static Thread StartUiThread()
+        static Running()
         {
             var thread = new Thread(() =>
             {
@@ -86,7 +84,6 @@ namespace FlickrWall.Tests
             thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            return thread;
         }
 
         internal Engine Engine
@@ -97,6 +94,12 @@ namespace FlickrWall.Tests
         public bool Ended
         {
             get { return ended.WaitOne(0); }
+        }
+
+        /// <summary>A private field of the engine.</summary>
+        public static FieldInfo EngineField(string name)
+        {
+            return typeof(Engine).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
         public T Field<T>(string name)
@@ -184,9 +187,7 @@ namespace FlickrWall.Tests
 
         private void AnswerDialogs()
         {
-            List<Form> open;
-            lock (Messages)
-                open = Application.OpenForms.Cast<Form>().Where(f => !(f is MainForm) && !answered.Contains(f)).ToList();
+            List<Form> open = Application.OpenForms.Cast<Form>().Where(f => !(f is MainForm) && !answered.Contains(f)).ToList();
             foreach (Form f in open)
             {
                 answered.Add(f);
@@ -201,13 +202,13 @@ namespace FlickrWall.Tests
             }
         }
 
-        /// <summary>Exits as the tray menu does; a refused exit is retried with a valid source.</summary>
         private void Record(string message)
         {
             lock (Messages)
                 Messages.Add(message);
         }
 
+        /// <summary>Exits as the tray menu does; a refused exit is retried with a valid source.</summary>
         public void Dispose()
         {
             if (!Ended)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Windows.Forms;
 using Renverio.FlickrWall;
 using Xunit;
@@ -18,7 +17,7 @@ namespace FlickrWall.Tests
                 // Engine.SignIn gets a request token, then opens the authorization page, which
                 // Mono cannot do; MainForm.SignIn then asks for the code in AccessCodeForm.
                 Assert.Throws<System.ComponentModel.Win32Exception>(() => program.Engine.SignIn());
-                Assert.NotNull(typeof(Engine).GetField("requestToken", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Engine));
+                Assert.NotNull(Running.EngineField("requestToken").GetValue(program.Engine));
                 program.Answer = dialog =>
                 {
                     dialog.Controls["codeTextBox"].Text = "123-456-789";
@@ -57,7 +56,7 @@ namespace FlickrWall.Tests
             {
                 Assert.False(program.SignIn("000-000-000"));
                 Assert.Null(program.Engine.UserName);
-                Assert.Null(typeof(Engine).GetField("requestToken", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Engine));
+                Assert.Null(Running.EngineField("requestToken").GetValue(program.Engine));
                 Assert.True(program.SignIn("987-654-321"));
                 Assert.Equal("Ben Okafor", program.Engine.UserName);
             }

@@ -83,7 +83,7 @@ namespace FlickrWall.Tests
             using (var program = new Running())
             {
                 program.Update("Tag top 100", "postcard lighthouse");
-                FieldInfo photos = typeof(Engine).GetField("photos", BindingFlags.NonPublic | BindingFlags.Instance);
+                FieldInfo photos = Running.EngineField("photos");
                 for (int i = 0; i < 20 && ((FlickrNet.PhotoCollection)photos.GetValue(program.Engine)).Count == 2; i++)
                 {
                     Assert.Equal("Lighthouse by Ana Lopes", program.TrayText);
