@@ -460,8 +460,11 @@ namespace Renverio.FlickrWall {
 		private void MainForm_FormClosing(object sender, FormClosingEventArgs e) {
 			if (e.Cancel)
 				return;
-			if (!ValidateSettings())
+			if (!ValidateSettings()) {
 				e.Cancel = true;
+				// TrayForm_FormClosing hid the tray icon before this refusal.
+				trayIcon.Visible = true;
+			}
 		}
 		
 		/// <summary>

@@ -30,6 +30,18 @@ namespace Renverio.FlickrWall
 
         protected override void OnCreateControl()
         {
+            // Only the form's first creation, as on Windows; Mono runs this again whenever the
+            // window is recreated, as a ShowInTaskbar change does.
+            if (created)
+            {
+                // Mono also takes a recreated window out of Application.OpenForms, whose forms
+                // Application.Exit closes; showing it again puts it back.
+                if (this.Visible)
+                    this.SetVisibleCore(true);
+                return;
+            }
+            created = true;
+
             // Static flag, so only the first form created in the process starts hidden.
             if (firstCreate & !this.DesignMode)
             {
@@ -40,7 +52,7 @@ namespace Renverio.FlickrWall
 
             base.OnCreateControl();
 
-            // Hidden on every creation, not only the first.
+            // Every form is hidden, not only the first.
             if (!this.DesignMode)
                 this.Hide();
         }
@@ -61,5 +73,6 @@ namespace Renverio.FlickrWall
         }
 
         private static bool firstCreate = true;
+        private bool created;
     }
 }

@@ -24,18 +24,26 @@ namespace FlickrWall.Tests
         }
 
         [Fact]
-        public void Options_shows_the_window_and_closing_it_hides_it_to_the_tray()
+        public void Options_shows_the_window_and_closing_it_hides_it_to_the_tray_keeping_the_choices()
         {
             using (var program = new Running())
             {
-                // Under Mono, RestoreFromTray's ShowInTaskbar change recreates the window, which
-                // TrayForm hides: a user chooses "Options..." once more.
-                for (int i = 0; i < 2 && !program.Get(() => program.Form.Visible); i++)
-                    program.Run(() => program.Field<MenuItem>("optionsMenuItem").PerformClick());
+                MenuItem options = program.Field<MenuItem>("optionsMenuItem");
+                program.Run(() => options.PerformClick());
                 Assert.True(program.Get(() => program.Form.Visible));
+                program.Choose("Tag top 100", "sea");
+                program.Run(() => program.Control<ComboBox>("intervalComboBox").SelectedIndex = 1);
                 program.Run(() => program.Form.Close());
                 Assert.False(program.Get(() => program.Form.Visible));
                 Assert.False(program.Ended);
+
+                program.Run(() => options.PerformClick());
+                Assert.True(program.Get(() => program.Form.Visible));
+                Assert.Equal(7, program.Get(() => program.Control<ComboBox>("sourceComboBox").Items.Count));
+                Assert.Equal("Tag top 100", program.Get(() => program.Control<ComboBox>("sourceComboBox").SelectedItem));
+                Assert.Equal("sea", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                Assert.Equal(1, program.Get(() => program.Control<ComboBox>("intervalComboBox").SelectedIndex));
+                Assert.Equal(Engine.UpdateInterval.OneHour, program.Engine.Interval);
             }
         }
 
@@ -138,10 +146,16 @@ namespace FlickrWall.Tests
         public void Exit_is_refused_while_the_parameter_does_not_validate_then_saves_and_ends()
         {
             var program = new Running();
+            program.Run(() => program.Field<MenuItem>("optionsMenuItem").PerformClick());
             program.Choose("Tag top 100", string.Empty);
-            program.Run(() => program.Field<MenuItem>("closeMenuItem").PerformClick());
-            Assert.Equal("Validation error: Please write a least one tag to search for", program.LastMessage);
-            Assert.False(program.Ended);
+            // Refused twice: the window that TrayForm_FormClosing recreates is still closed by Exit.
+            for (int i = 1; i <= 2; i++)
+            {
+                program.Run(() => program.Field<MenuItem>("closeMenuItem").PerformClick());
+                Assert.Equal(i, program.Messages.Count(m => m == "Validation error: Please write a least one tag to search for"));
+                Assert.False(program.Ended);
+                Assert.True(program.Get(() => program.Field<NotifyIcon>("trayIcon").Visible));
+            }
 
             program.Run(() => program.Control<TextBox>("paramsTextBox").Text = "sea");
             program.Form.BeginInvoke((Action)(() => program.Field<MenuItem>("closeMenuItem").PerformClick()));
