@@ -59,7 +59,6 @@ namespace Renverio.FlickrWall
 
         private void TrayForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            this.ShowInTaskbar = false;
             // Only a close by the user is cancelled; shutdown and other reasons remove the tray
             // icon so it does not linger, and let the close go ahead.
             if (e.CloseReason != CloseReason.UserClosing)
@@ -68,6 +67,7 @@ namespace Renverio.FlickrWall
                 return;
             }
 
+            this.ShowInTaskbar = false;
             this.Visible = false;
             e.Cancel = true;
         }

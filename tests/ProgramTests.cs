@@ -148,13 +148,15 @@ namespace FlickrWall.Tests
             var program = new Running();
             program.Run(() => program.Field<MenuItem>("optionsMenuItem").PerformClick());
             program.Choose("Tag top 100", string.Empty);
-            // Refused twice: the window that TrayForm_FormClosing recreates is still closed by Exit.
+            // Refused twice, and the window is not recreated: a recreation there ends Mono at the next Exit.
+            IntPtr handle = program.Get(() => program.Form.Handle);
             for (int i = 1; i <= 2; i++)
             {
                 program.Run(() => program.Field<MenuItem>("closeMenuItem").PerformClick());
                 Assert.Equal(i, program.Messages.Count(m => m == "Validation error: Please write a least one tag to search for"));
                 Assert.False(program.Ended);
                 Assert.True(program.Get(() => program.Field<NotifyIcon>("trayIcon").Visible));
+                Assert.Equal(handle, program.Get(() => program.Form.Handle));
             }
 
             program.Run(() => program.Control<TextBox>("paramsTextBox").Text = "sea");
