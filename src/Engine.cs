@@ -158,10 +158,15 @@ namespace Renverio.FlickrWall
                     FlickrNet.Person p = flickr.PeopleGetInfo(tl.UserId);
                     buddyIcon = p.BuddyIconUrl;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    flickr.OAuthAccessToken = null;
-                    flickr.OAuthAccessTokenSecret = null;
+                    // Only tokens the service refuses are dropped; an unreachable service keeps
+                    // them for the next start.
+                    if (ex is FlickrApiException)
+                    {
+                        flickr.OAuthAccessToken = null;
+                        flickr.OAuthAccessTokenSecret = null;
+                    }
                     username = null;
                     buddyIcon = "http://www.flickr.com/images/buddyicon.jpg";
                 }
@@ -253,7 +258,12 @@ namespace Renverio.FlickrWall
             {
                 string nextPhoto = GetNextPhoto();
                 if (!string.IsNullOrEmpty(nextPhoto))
+                {
+                    Image previous = currentImage;
                     currentImage = SetWallpaper(nextPhoto);
+                    if (previous != null)
+                        previous.Dispose();
+                }
                 // Reached also when no photo was found, so the schedule keeps going.
                 ResetTimer();
             }

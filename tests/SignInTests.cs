@@ -34,6 +34,19 @@ namespace FlickrWall.Tests
                 var settings = (Dictionary<string, object>)UserSettings.RestoreObject(Running.SettingsFile);
                 Assert.StartsWith("10001@N00", (string)settings["Renverio.FlickrWall.Engine.accesstoken"]);
             }
+            // A start while the service cannot be reached keeps the sign-in for the next one.
+            string service = Environment.GetEnvironmentVariable("FLICKR_STANDIN");
+            Environment.SetEnvironmentVariable("FLICKR_STANDIN", "http://127.0.0.1:9/");
+            try
+            {
+                using (new Running(keepSettings: true))
+                {
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("FLICKR_STANDIN", service);
+            }
             using (var program = new Running(keepSettings: true))
             {
                 // Mono's PictureBox cannot start a load while another runs (Windows cancels the
