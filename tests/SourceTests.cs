@@ -91,7 +91,13 @@ namespace FlickrWall.Tests
                 program.Update("Group", "mountain");
                 Assert.Equal("Mountain Lakes", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
                 Assert.Equal("Mountain lake by Ben Okafor", program.TrayText);
+                // The 18+ group is not in the chooser, nor taken as the one match.
+                program.Update("Group", "ou");
+                Assert.Equal("Mountain Views", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                program.Answer = dialog => dialog.Close();
+                Refused(program, "Group", "after dark", "There is no group named like after dark");
 
+                Refused(program, "Group", "mountain", "There is no group named like mountain");
                 Refused(program, "Group", "zebras", "There is no group named like zebras");
             }
         }
@@ -110,6 +116,8 @@ namespace FlickrWall.Tests
                 Assert.Equal("Portland, Maine, United States", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
                 Assert.Contains(program.TrayText, new[] { "Lighthouse by Ana Lopes", "Evening blues by Ben Okafor" });
 
+                program.Answer = dialog => dialog.Close();
+                Refused(program, "Place", "portland", "There is no place named portland");
                 Refused(program, "Place", "atlantis", "There is no place named like atlantis");
             }
         }
@@ -181,6 +189,7 @@ namespace FlickrWall.Tests
                 new[] { "http://www.flickr.com/photos/benokafor/tags/lake", "Tag top 100", "lake" },
                 new[] { "http://www.flickr.com/photos/tags/sea", "Tag top 100", "sea" },
                 new[] { "http://www.flickr.com/explore/interesting/2026/12/12", "Explore top 100", new DateTime(2026, 12, 12).ToShortDateString() },
+                new[] { "http://www.flickr.com/explore", "Explore top 100", string.Empty },
             };
             using (var program = new Running())
             {

@@ -74,6 +74,8 @@ namespace FlickrWall.Tests
                 Assert.Equal("Lighthouse by Ana Lopes", program.TrayText);
                 program.Update("Only one photo", "http://www.example.com/pictures/5005/");
                 Assert.Equal("Validation error: Please use a photo address", program.LastMessage);
+                program.Update("Only one photo", "http://www.flickr.com/photos/analopes/albums");
+                Assert.Equal("Validation error: Please use a photo address", program.LastMessage);
             }
         }
 

@@ -149,7 +149,7 @@ namespace Renverio.FlickrWall.PhotoSource
             {
                 // http://www.flickr.com/explore
                 dateString = string.Empty;
-                return true;
+                return ValidateParam().Length == 0;
             }
             if (elements[4] != "interesting")
             {
@@ -159,7 +159,7 @@ namespace Renverio.FlickrWall.PhotoSource
             {
                 // http://www.flickr.com/explore/interesting
                 dateString = string.Empty;
-                return true;
+                return ValidateParam().Length == 0;
             }
             // http://www.flickr.com/explore/interesting/2011/01/01
             dateString = string.Format("{0}/{1}/{2}", elements[5], elements[6], elements[7]);

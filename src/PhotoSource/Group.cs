@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Windows.Forms;
 using FlickrNet;
 
 using Renverio.FlickrWall.Interfaces;
@@ -78,7 +79,7 @@ namespace Renverio.FlickrWall.PhotoSource
         public string ValidateParam()
         {
             // A non-empty groupId means the group is already resolved, so no search is made.
-            if (groupId.Length > 0)
+            if (!string.IsNullOrEmpty(groupId))
             {
                 return string.Empty;
             }
@@ -111,24 +112,30 @@ namespace Renverio.FlickrWall.PhotoSource
                 }
                 settled.Add(group);
             }
+            // Matches that are all flagged EighteenPlus count as no match.
+            if (settled.Count == 0)
+            {
+                return "There is no group named like " + this.groupName;
+            }
             // Exactly one remaining group is taken without asking, and its name replaces the typed
             // one.
-            if (settled.Total == 1)
+            if (settled.Count == 1)
             {
                 groupId = settled[0].GroupId;
                 groupName = settled[0].GroupName;
                 return string.Empty;
             }
-            // Otherwise the user picks from a modal list. A selection fills both the id and the
-            // name.
-            var dialog = new GroupChooser();
-            dialog.Groups = groups;
-            dialog.ShowDialog();
-            if (dialog.SelectedGroup != null)
+            // Otherwise the user picks from a modal list of the settled groups. A selection
+            // confirmed with Ok fills both the id and the name.
+            using (var dialog = new GroupChooser())
             {
-                groupId = dialog.SelectedGroup.GroupId;
-                groupName = dialog.SelectedGroup.GroupName;
-                return string.Empty;
+                dialog.Groups = settled;
+                if (dialog.ShowDialog() == DialogResult.OK && dialog.SelectedGroup != null)
+                {
+                    groupId = dialog.SelectedGroup.GroupId;
+                    groupName = dialog.SelectedGroup.GroupName;
+                    return string.Empty;
+                }
             }
             // Closing the chooser without a selection gives the same message as no match.
             return "There is no group named like " + this.groupName;

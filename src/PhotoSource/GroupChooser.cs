@@ -43,14 +43,17 @@ namespace Renverio.FlickrWall.PhotoSource
             }
         }
         /// <summary>
-        /// Both OK and double-click only close the form; the caller reads SelectedGroup afterwards.
+        /// Both OK and double-click confirm the selection and close the form; the caller reads
+        /// SelectedGroup afterwards.
         /// </summary>
         private void okButton_Click(object sender, EventArgs e)
         {
+            DialogResult = DialogResult.OK;
             Close();
         }
         private void groupsListBox_DoubleClick(object sender, EventArgs e)
         {
+            DialogResult = DialogResult.OK;
             Close();
         }
     }

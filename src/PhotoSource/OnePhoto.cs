@@ -76,11 +76,11 @@ namespace Renverio.FlickrWall.PhotoSource
         public string ValidateParam()
         {
             // A non-empty photoId means the URL is already parsed.
-            if (photoId.Length > 0)
+            if (!string.IsNullOrEmpty(photoId))
             {
                 return string.Empty;
             }
-            if (url.Length == 0)
+            if (string.IsNullOrEmpty(url))
             {
                 return "Please provide a photo address";
             }
@@ -115,6 +115,11 @@ namespace Renverio.FlickrWall.PhotoSource
                     return "Please use a photo address";
                 }
                 if (elements[5] == "favorites")
+                {
+                    return "Please use a photo address";
+                }
+                // A photo id is a number: "/photos/<user>/albums" or ".../page2" is no photo address
+                if (!Regex.IsMatch(elements[5], @"^\d*$"))
                 {
                     return "Please use a photo address";
                 }

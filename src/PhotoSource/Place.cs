@@ -79,7 +79,7 @@ namespace Renverio.FlickrWall.PhotoSource {
 		/// matches open a chooser dialog, and closing it without a choice counts as an error.
 		/// </summary>
 		public string ValidateParam() {
-			if (placeId.Length > 0)
+			if (!string.IsNullOrEmpty(placeId))
 				return string.Empty;
 
 			if (placeName == null || placeName.Length == 0)
@@ -101,15 +101,15 @@ namespace Renverio.FlickrWall.PhotoSource {
 				return string.Empty;
 			}
 
-			PlaceChooser pc = new PlaceChooser();
-			pc.Places = places;
-			pc.ShowDialog();
-			if (pc.SelectedPlace != null) {
-				placeId = pc.SelectedPlace.PlaceId;
-				placeName = pc.SelectedPlace.Description != null
-					? pc.SelectedPlace.Description
-					: pc.SelectedPlace.PlaceUrl;
-				return string.Empty;
+			using (PlaceChooser pc = new PlaceChooser()) {
+				pc.Places = places;
+				if (pc.ShowDialog() == DialogResult.OK && pc.SelectedPlace != null) {
+					placeId = pc.SelectedPlace.PlaceId;
+					placeName = pc.SelectedPlace.Description != null
+						? pc.SelectedPlace.Description
+						: pc.SelectedPlace.PlaceUrl;
+					return string.Empty;
+				}
 			}
 			return "There is no place named " + placeName;
 		}

@@ -41,15 +41,17 @@ namespace Renverio.FlickrWall.PhotoSource
             }
         }
         /// <summary>
-        /// Both OK and double-click only close the form; the caller reads SelectedPlace after
-        /// ShowDialog returns.
+        /// Both OK and double-click confirm the selection and close the form; the caller reads
+        /// SelectedPlace after ShowDialog returns.
         /// </summary>
         private void okButton_Click(object sender, EventArgs e)
         {
+            DialogResult = DialogResult.OK;
             Close();
         }
         private void groupsListBox_DoubleClick(object sender, EventArgs e)
         {
+            DialogResult = DialogResult.OK;
             Close();
         }
     }
