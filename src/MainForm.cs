@@ -609,9 +609,12 @@ namespace Renverio.FlickrWall {
 
 			toolTip.SetToolTip(previewPictureBox, caption.ToString());
 			trayIcon.Text = caption.ToString();
-			if (engine.CurrentImage != null)
+			if (engine.CurrentImage != null) {
+				if (previewPictureBox.Image != null)
+					previewPictureBox.Image.Dispose();
 				previewPictureBox.Image = Wallpaper.Scale(engine.CurrentImage,
 					previewPictureBox.Size);
+			}
 		}
 
 		/// <summary>
@@ -666,23 +669,24 @@ namespace Renverio.FlickrWall {
 			Cursor = Cursors.WaitCursor;
 			try {
 				engine.SignIn();
-				AccessCodeForm f = new AccessCodeForm();
-				DialogResult r = f.ShowDialog(this);
-				if (r != DialogResult.OK)
-					return;
-				engine.VerificationCode = f.VerificationCode;
-				// The engine.VerificationCode setter is expected to finish authentication;
-				// SignedIn is checked afterwards to tell success from failure.
-				if (!engine.SignedIn) {
-					currentUserLabel.Text = "Not signed in";
-					signinLinkLabel.Text = "sign in?";
+				using (AccessCodeForm f = new AccessCodeForm()) {
+					DialogResult r = f.ShowDialog(this);
+					if (r != DialogResult.OK)
+						return;
+					engine.VerificationCode = f.VerificationCode;
+					// The engine.VerificationCode setter is expected to finish authentication;
+					// SignedIn is checked afterwards to tell success from failure.
+					if (!engine.SignedIn) {
+						currentUserLabel.Text = "Not signed in";
+						signinLinkLabel.Text = "sign in?";
+						buddyIconPictureBox.ImageLocation = engine.BuddyIcon;
+						MessageBox.Show("Authentication process failed. FlickrWall will keep running with public photos");
+						return;
+					}
+					currentUserLabel.Text = engine.UserName;
+					signinLinkLabel.Text = "sign out?";
 					buddyIconPictureBox.ImageLocation = engine.BuddyIcon;
-					MessageBox.Show("Authentication process failed. FlickrWall will keep running with public photos");
-					return;
 				}
-				currentUserLabel.Text = engine.UserName;
-				signinLinkLabel.Text = "sign out?";
-				buddyIconPictureBox.ImageLocation = engine.BuddyIcon;
 			}
 			catch (Exception) {}
 			finally { Cursor = Cursors.Default; }

@@ -50,10 +50,13 @@ namespace Renverio.FlickrWall
                 foreach (var screen in screens)
                 {
                     var offset = screen.Bounds;
-                    // Shifts into bitmap coordinates. With a monitor at X = -1920, VirtualScreen.X
-                    // is -1920, so that monitor draws at 0 and the primary at 1920.
-                    offset.Offset(-SystemInformation.VirtualScreen.X, -SystemInformation.VirtualScreen.Y);
+                    // Tiling starts at the primary's origin, so a monitor left of or above it wraps
+                    // to the far side: with a monitor at X = -1920 and a 3840 wide virtual screen,
+                    // the primary draws at 0 and that monitor at 1920.
+                    offset.X = (offset.X + SystemInformation.VirtualScreen.Width) % SystemInformation.VirtualScreen.Width;
+                    offset.Y = (offset.Y + SystemInformation.VirtualScreen.Height) % SystemInformation.VirtualScreen.Height;
                     g.DrawImage(scaled[i], offset, new Rectangle(new Point(0, 0), scaled[i].Size), GraphicsUnit.Pixel);
+                    scaled[i].Dispose();
                     ++i;
                 }
                 g.Dispose();
@@ -64,11 +67,13 @@ namespace Renverio.FlickrWall
             // A fixed name in the temp folder, overwritten on every call.
             var tmpPath = Path.Combine(Path.GetTempPath(), "wallpaper.bmp");
             img.Save(tmpPath, ImageFormat.Bmp);
+            img.Dispose();
             var key = Registry.CurrentUser.OpenSubKey("Control Panel\\Desktop", true);
             // Tiling from the desktop origin lets one bitmap the size of the virtual screen span
             // all monitors.
             key.SetValue(@"WallpaperStyle", "1");
             key.SetValue(@"TileWallpaper", "1");
+            key.Close();
             SystemParametersInfo(SPI_SETDESKWALLPAPER, 0, tmpPath, SPIF_UPDATEINIFILE | SPIF_SENDWININICHANGE);
         }
         /// <summary>
