@@ -11,7 +11,8 @@ namespace FlickrWall.Tests
         [Fact]
         public void Code_typed_at_sign_in_signs_in_is_kept_across_a_restart_and_sign_out_clears_it()
         {
-            string icon = Environment.GetEnvironmentVariable("FLICKR_STANDIN") + "icons/analopes.png";
+            string service = Environment.GetEnvironmentVariable("FLICKR_STANDIN");
+            string icon = service + "icons/analopes.png";
             using (var program = new Running())
             {
                 // Engine.SignIn gets a request token, then opens the authorization page, which
@@ -35,7 +36,6 @@ namespace FlickrWall.Tests
                 Assert.StartsWith("10001@N00", (string)settings["Renverio.FlickrWall.Engine.accesstoken"]);
             }
             // A start while the service cannot be reached keeps the sign-in for the next one.
-            string service = Environment.GetEnvironmentVariable("FLICKR_STANDIN");
             Environment.SetEnvironmentVariable("FLICKR_STANDIN", "http://127.0.0.1:9/");
             try
             {
