@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Renverio.FlickrWall.Interfaces;
@@ -127,7 +128,7 @@ namespace FlickrWall.Tests
         {
             return dialog =>
             {
-                ((ListBox)dialog.Controls["groupsListBox"]).SelectedIndex = line;
+                dialog.Controls.OfType<ListBox>().Single().SelectedIndex = line;
                 ((Button)dialog.Controls["okButton"]).PerformClick();
             };
         }

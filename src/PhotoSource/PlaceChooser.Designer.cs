@@ -31,18 +31,18 @@ namespace Renverio.FlickrWall.PhotoSource
         /// </summary>
         private void InitializeComponent()
         {
-            this.groupsListBox = new System.Windows.Forms.ListBox();
+            this.placesListBox = new System.Windows.Forms.ListBox();
             this.okButton = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
-            // groupsListBox
+            // placesListBox
             // 
-            this.groupsListBox.FormattingEnabled = true;
-            this.groupsListBox.Location = new System.Drawing.Point(0, 0);
-            this.groupsListBox.Name = "groupsListBox";
-            this.groupsListBox.Size = new System.Drawing.Size(292, 290);
-            this.groupsListBox.TabIndex = 0;
-            this.groupsListBox.DoubleClick += new System.EventHandler(this.groupsListBox_DoubleClick);
+            this.placesListBox.FormattingEnabled = true;
+            this.placesListBox.Location = new System.Drawing.Point(0, 0);
+            this.placesListBox.Name = "placesListBox";
+            this.placesListBox.Size = new System.Drawing.Size(292, 290);
+            this.placesListBox.TabIndex = 0;
+            this.placesListBox.DoubleClick += new System.EventHandler(this.placesListBox_DoubleClick);
             // 
             // okButton
             // 
@@ -54,18 +54,18 @@ namespace Renverio.FlickrWall.PhotoSource
             this.okButton.UseVisualStyleBackColor = true;
             this.okButton.Click += new System.EventHandler(this.okButton_Click);
             // 
-            // GroupChooser
+            // PlaceChooser
             // 
             this.AcceptButton = this.okButton;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(292, 326);
             this.Controls.Add(this.okButton);
-            this.Controls.Add(this.groupsListBox);
+            this.Controls.Add(this.placesListBox);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
-            this.Name = "GroupChooser";
+            this.Name = "PlaceChooser";
             this.Text = "Select a group from the list";
             this.ResumeLayout(false);
 
@@ -73,7 +73,7 @@ namespace Renverio.FlickrWall.PhotoSource
 
         #endregion
 
-        private System.Windows.Forms.ListBox groupsListBox;
+        private System.Windows.Forms.ListBox placesListBox;
         private System.Windows.Forms.Button okButton;
     }
 }

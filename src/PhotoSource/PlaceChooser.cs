@@ -25,9 +25,9 @@ namespace Renverio.FlickrWall.PhotoSource
             {
                 // The list binds directly to the collection, so SelectedItem is one of its Place
                 // objects. A non-empty list opens with its first place selected.
-                groupsListBox.DataSource = value;
-                groupsListBox.SelectedIndex = 0;
-                groupsListBox.DisplayMember = "PlaceUrl";
+                placesListBox.DataSource = value;
+                placesListBox.SelectedIndex = 0;
+                placesListBox.DisplayMember = "PlaceUrl";
             }
         }
         /// <summary>
@@ -37,7 +37,7 @@ namespace Renverio.FlickrWall.PhotoSource
         {
             get
             {
-                return groupsListBox.SelectedItem as FlickrNet.Place;
+                return placesListBox.SelectedItem as FlickrNet.Place;
             }
         }
         /// <summary>
@@ -49,7 +49,7 @@ namespace Renverio.FlickrWall.PhotoSource
             DialogResult = DialogResult.OK;
             Close();
         }
-        private void groupsListBox_DoubleClick(object sender, EventArgs e)
+        private void placesListBox_DoubleClick(object sender, EventArgs e)
         {
             DialogResult = DialogResult.OK;
             Close();
