@@ -473,7 +473,7 @@ namespace Renverio.FlickrWall
 
         private string GetNextPhoto(IPhotoInfo photoInfo)
         {
-            string id = photoInfo.PhotoInfo;
+            string id = photoInfo.PhotoId;
             String url = this.GetBestSizeURL(id);
             if (null == url)
             {

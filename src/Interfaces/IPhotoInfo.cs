@@ -6,6 +6,6 @@ namespace Renverio.FlickrWall.Interfaces
     /// </summary>
     interface IPhotoInfo
     {
-        string PhotoInfo { get; }
+        string PhotoId { get; }
     }
 }

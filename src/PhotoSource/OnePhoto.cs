@@ -65,7 +65,7 @@ namespace Renverio.FlickrWall.PhotoSource
         /// <summary>
         /// Return the photo id
         /// </summary>
-        public string PhotoInfo
+        public string PhotoId
         {
             get { return photoId; }
         }
