@@ -36,7 +36,7 @@ namespace Renverio.FlickrWall
                     OAuthAccessToken a = flickr.OAuthGetAccessToken(requestToken, VerificationCode);
                     username = a.Username;
                     FlickrNet.Person p = flickr.PeopleGetInfo(a.UserId);
-                    buddyIcon = p.BuddyIconUrl.ToString();
+                    buddyIcon = p.BuddyIconUrl;
                     // Cleared so the next wallpaper reloads the list with the signed-in identity.
                     photos = null;
                     return true;
@@ -361,12 +361,9 @@ namespace Renverio.FlickrWall
         private void LoadPhotos()
         {
             // Sources that do not implement IPhotos leave photos unchanged.
-            object selectedSource = this.photoSources[this.selectedSource];
-            if (selectedSource is IPhotos)
-            {
-                photos = ((IPhotos)selectedSource).Photos;
-                return;
-            }
+            IPhotos source = photoSources[selectedSource] as IPhotos;
+            if (source != null)
+                photos = source.Photos;
         }
 
         private void ResetTimer()
@@ -448,7 +445,7 @@ namespace Renverio.FlickrWall
                 // Picks uniformly from what remains in the cached list.
                 int index = r.Next(photos.Count);
 
-                string photoId = (string)photos[index].PhotoId;
+                string photoId = photos[index].PhotoId;
                 if (null == photoId)
                     return GetNextPhoto();
 

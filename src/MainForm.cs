@@ -569,7 +569,7 @@ namespace Renverio.FlickrWall {
 
 		private void startupCheckBox_CheckedChanged(object sender, EventArgs e) {
 			if (startupCheckBox.Checked)
-				appStartupKey.SetValue("FlickWall", Application.ExecutablePath.ToString());
+				appStartupKey.SetValue("FlickWall", Application.ExecutablePath);
 			else
 				appStartupKey.DeleteValue("FlickWall", false);
 		}
@@ -639,7 +639,7 @@ namespace Renverio.FlickrWall {
 		/// </summary>
 		private void EnterBusyUI() {
 			Cursor = Cursors.WaitCursor;
-			trayIcon.Icon = (System.Drawing.Icon) busyIcon;
+			trayIcon.Icon = busyIcon;
 			nextMenuItem.Enabled = false;
 			closeMenuItem.Enabled = false;
 			intervalComboBox.Enabled = false;
@@ -657,7 +657,7 @@ namespace Renverio.FlickrWall {
 			// Restores the text box according to the current source instead of always enabling it.
 			paramsTextBox.Enabled = engine.CurrentSource.NeedsParam;
 			updateButton.Enabled = true;
-			trayIcon.Icon = (System.Drawing.Icon) appIcon;
+			trayIcon.Icon = appIcon;
 			Cursor = Cursors.Default;
 		}
 
