@@ -674,8 +674,8 @@ namespace Renverio.FlickrWall {
 					if (r != DialogResult.OK)
 						return;
 					engine.VerificationCode = f.VerificationCode;
-					// The engine.VerificationCode setter is expected to finish authentication;
-					// SignedIn is checked afterwards to tell success from failure.
+					// Reading SignedIn exchanges the request token with this code and tells
+					// success from failure.
 					if (!engine.SignedIn) {
 						currentUserLabel.Text = "Not signed in";
 						signinLinkLabel.Text = "sign in?";

@@ -13,7 +13,7 @@ namespace Renverio.FlickrWall
         public TrayForm()
         {
             this.FormClosing += this.TrayForm_FormClosing;
-            this.Load += this.TrayWindow_Load;
+            this.Load += this.TrayForm_Load;
         }
 
         public void RestoreFromTray()
@@ -22,7 +22,7 @@ namespace Renverio.FlickrWall
             this.Visible = true;
         }
 
-        private void TrayWindow_Load(object sender, EventArgs e)
+        private void TrayForm_Load(object sender, EventArgs e)
         {
             this.trayIcon.Icon = this.Icon;
             this.trayIcon.Visible = true;
