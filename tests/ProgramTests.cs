@@ -41,7 +41,7 @@ namespace FlickrWall.Tests
                 Assert.True(program.Get(() => program.Form.Visible));
                 Assert.Equal(7, program.Get(() => program.Control<ComboBox>("sourceComboBox").Items.Count));
                 Assert.Equal("Tag top 100", program.Get(() => program.Control<ComboBox>("sourceComboBox").SelectedItem));
-                Assert.Equal("sea", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                Assert.Equal("sea", program.ParamText);
                 Assert.Equal(1, program.Get(() => program.Control<ComboBox>("intervalComboBox").SelectedIndex));
                 Assert.Equal(Engine.UpdateInterval.OneHour, program.Engine.Interval);
             }
@@ -135,7 +135,7 @@ namespace FlickrWall.Tests
             using (var program = new Running(keepSettings: true))
             {
                 Assert.Equal("Tag top 100", program.Get(() => program.Control<ComboBox>("sourceComboBox").SelectedItem));
-                Assert.Equal("lake", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                Assert.Equal("lake", program.ParamText);
                 Assert.Equal(Engine.UpdateInterval.OneHour, program.Engine.Interval);
                 Assert.Equal("No photo loaded", program.TrayText);
                 program.Until(() => program.Field<NotifyIcon>("trayIcon").Text == "Mountain lake by Ben Okafor", 6);

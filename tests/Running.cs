@@ -180,6 +180,11 @@ namespace FlickrWall.Tests
             get { return Get(() => Field<NotifyIcon>("trayIcon").Text); }
         }
 
+        public string ParamText
+        {
+            get { return Get(() => Control<TextBox>("paramsTextBox").Text); }
+        }
+
         public string LastMessage
         {
             get { lock (Messages) return Messages.LastOrDefault(); }

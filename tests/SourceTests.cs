@@ -30,7 +30,7 @@ namespace FlickrWall.Tests
                 Assert.Contains(program.TrayText, new[] { "Harbour at dawn by Ana Lopes", "Red rooftops by Ben Okafor", "Evening blues by Ben Okafor" });
                 program.Update("Explore top 100", "2026-12-12");
                 Assert.Contains(program.TrayText, new[] { "Mountain lake by Ben Okafor", "Lighthouse by Ana Lopes" });
-                Assert.Equal(new DateTime(2026, 12, 12).ToShortDateString(), program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                Assert.Equal(new DateTime(2026, 12, 12).ToShortDateString(), program.ParamText);
                 Refused(program, "Explore top 100", "soon", string.Format("'soon' is not a date for me. Use someting like '{0}' or leave empty for today's top 100", DateTime.Now.ToShortDateString()));
                 Refused(program, "Explore top 100", "2099-01-01", "2099-01-01 is in the future. Can't tell the future (yet).");
             }
@@ -53,7 +53,7 @@ namespace FlickrWall.Tests
             using (var program = new Running())
             {
                 program.Update("Public favorites", "ana lopes");
-                Assert.Equal("Ana Lopes", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                Assert.Equal("Ana Lopes", program.ParamText);
                 Assert.Contains(program.TrayText, new[] { "Red rooftops by Ben Okafor", "Mountain lake by Ben Okafor" });
                 Assert.Equal(2, Listed(program));
                 Assert.True(program.SignIn("987-654-321"));
@@ -69,7 +69,7 @@ namespace FlickrWall.Tests
             using (var program = new Running())
             {
                 program.Update("Photostream", "BEN OKAFOR");
-                Assert.Equal("Ben Okafor", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                Assert.Equal("Ben Okafor", program.ParamText);
                 Assert.EndsWith(" by Ben Okafor", program.TrayText);
                 program.Update("Photostream", "Ana Lopes");
                 Assert.Equal(3, Listed(program));
@@ -85,16 +85,16 @@ namespace FlickrWall.Tests
             using (var program = new Running())
             {
                 program.Update("Group", "blue hour");
-                Assert.Equal("Blue Hour", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                Assert.Equal("Blue Hour", program.ParamText);
                 Assert.Contains(program.TrayText, new[] { "Harbour at dawn by Ana Lopes", "Evening blues by Ben Okafor" });
 
                 program.Answer = Choose(1);
                 program.Update("Group", "mountain");
-                Assert.Equal("Mountain Lakes", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                Assert.Equal("Mountain Lakes", program.ParamText);
                 Assert.Equal("Mountain lake by Ben Okafor", program.TrayText);
                 // The 18+ group is not in the chooser, nor taken as the one match.
                 program.Update("Group", "ou");
-                Assert.Equal("Mountain Views", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                Assert.Equal("Mountain Views", program.ParamText);
                 program.Answer = dialog => dialog.Close();
                 Refused(program, "Group", "after dark", "There is no group named like after dark");
 
@@ -109,12 +109,12 @@ namespace FlickrWall.Tests
             using (var program = new Running())
             {
                 program.Update("Place", "lisbon");
-                Assert.Equal("/Portugal/Lisbon", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                Assert.Equal("/Portugal/Lisbon", program.ParamText);
                 Assert.Contains(program.TrayText, new[] { "Harbour at dawn by Ana Lopes", "Red rooftops by Ben Okafor" });
 
                 program.Answer = Choose(1);
                 program.Update("Place", "portland");
-                Assert.Equal("Portland, Maine, United States", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                Assert.Equal("Portland, Maine, United States", program.ParamText);
                 Assert.Contains(program.TrayText, new[] { "Lighthouse by Ana Lopes", "Evening blues by Ben Okafor" });
 
                 program.Answer = dialog => dialog.Close();
@@ -162,7 +162,7 @@ namespace FlickrWall.Tests
                 Drop(program, e);
                 Assert.Equal(DragDropEffects.Copy, e.Effect);
                 Assert.Equal("Group", program.Get(() => program.Control<ComboBox>("sourceComboBox").SelectedItem));
-                Assert.Equal("Blue Hour", program.Get(() => program.Control<TextBox>("paramsTextBox").Text));
+                Assert.Equal("Blue Hour", program.ParamText);
                 Assert.Contains(program.TrayText, new[] { "Harbour at dawn by Ana Lopes", "Evening blues by Ben Okafor" });
                 var settings = (System.Collections.Generic.Dictionary<string, object>)Renverio.FlickrWall.UserSettings.RestoreObject(Running.SettingsFile);
                 Assert.Equal("30001@N01", settings["Renverio.FlickrWall.PhotoSource.Group.groupId"]);
